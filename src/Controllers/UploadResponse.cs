@@ -1,0 +1,9 @@
+namespace ZenviTo.Controllers
+{
+    class UploadResponse
+    {
+        public UploadResponse()
+        {
+        }
+    }
+}

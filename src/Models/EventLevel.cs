@@ -1,0 +1,27 @@
+using ZenviTo.CNCs;
+using ZenviTo.Languages;
+using ZenviTo.Parameters;
+using ZenviTo.Sessions;
+using ZenviTo.Tools;
+using NLog.Time;
+using System.Timers;
+using System.Windows;
+using System.Windows.Media.Animation;
+using ZenviTo.Ethernet;
+
+namespace ZenviTo.Models
+{
+    /// <summary>
+    /// ログレベル
+    /// </summary>
+    public enum EventLevel
+    {
+        /// <summary>
+        /// Starts at 1, so default(EventLevel) is 0 and matches no member.
+        /// </summary>
+        info = 1,
+        success = 2,
+        alert = 3,
+        error = 4
+    }
+}
