@@ -277,6 +277,9 @@ namespace ZenviTo.CNCs
         COMMENT = 0x0004,   /// <summary> ファイルコメント取得 </summary>
         DATE = 0x0002,      /// <summary> ファイル更新日取得 </summary>
         SIZE = 0x0001,      /// <summary> ファルファイルサイズ取得 </summary>
+        MS_DOS = SIZE,
+        EXR2 = DATE,
+        EXR4 = COMMENT,
     }
 
     /// <summary> プログラムブロック登録状態 </summary>

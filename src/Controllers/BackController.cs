@@ -10,7 +10,6 @@ using System.Threading.Tasks;
 using System.Web.Http;
 using Dapper;
 using ZenviTo.SQLLite;
-using Z.ExtensionMethods;
 using ZenviTo.Comm;
 using System.Net;
 using System.Web.Http.Results;

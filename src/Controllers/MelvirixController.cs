@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web.Http;
-using Z.ExtensionMethods;
 using NSwag.Annotations;
 
 namespace ZenviTo.Controllers

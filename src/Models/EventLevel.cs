@@ -1,13 +1,8 @@
 using ZenviTo.CNCs;
-using ZenviTo.Languages;
-using ZenviTo.Parameters;
-using ZenviTo.Sessions;
-using ZenviTo.Tools;
 using NLog.Time;
 using System.Timers;
 using System.Windows;
 using System.Windows.Media.Animation;
-using ZenviTo.Ethernet;
 
 namespace ZenviTo.Models
 {
