@@ -225,8 +225,8 @@ namespace ZenviTo.ViewModels
             Now = DateTime.Now;
             StrDay = Now.ToShortDateString();
             StrTime = Now.ToString("HH:mm:ss");
-            OnPropertyChanged("strDay");
-            OnPropertyChanged("strTime");
+            OnPropertyChanged("StrDay");
+            OnPropertyChanged("StrTime");
         }
 
 
