@@ -1891,15 +1891,20 @@ namespace ZenviTo.CNCs
 
         /// <summary>
         /// Builds entries for indices 54 to 60. 54 to 59 are named G54 to G59 and 60 is named EXT.
-        /// Axes 1 to 4 fill X, Y, Z and A, and higher axes are read but not stored. Every call adds
-        /// seven new entries to WorkOffsetList.
+        /// Axes 1 to 4 fill X, Y, Z and A, and higher axes are read but not stored. An entry is found
+        /// by Index and added only when missing, so WorkOffsetList keeps one entry per index.
         /// </summary>
         public override void ReadWorkOffset()
         {
             double val;
             for (int i = 54; i < 61; i++)
             {
-                WorkOffsetData item = new WorkOffsetData();
+                WorkOffsetData item = CNC.WorkOffsetList.Where(r => r.Index == i).FirstOrDefault();
+                if (item == null)
+                {
+                    item = new WorkOffsetData();
+                    CNC.WorkOffsetList.Add(item);
+                }
                 item.CncGuid = CncGuid;
                 item.Index = i;
                 if (item.Index == 60)
@@ -1929,8 +1934,6 @@ namespace ZenviTo.CNCs
                             break;
                     }
                 }
-
-                CNC.WorkOffsetList.Add(item);
             }
         }
 
