@@ -284,7 +284,7 @@ namespace ZenviTo.Controllers
                 if (VFIND.BolConn)
                 {
                     string root = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"App_Data");
-                    string backFolder = root + "\\" + SetEID.ToString() + "\\back\\";
+                    string backFolder = root + "\\" + VFIND.MachName + "\\BACKUP\\";
                     if (!IsInsideFolder(backFolder, backFolder + strName))
                     {
                         return BadRequest("檔名不正確");
@@ -294,7 +294,7 @@ namespace ZenviTo.Controllers
                     Act.strAction = "PATCHBackReStore";
                     Act.strTo = SetEID.ToString();
                     Act.strFileName = strName;
-                    Act.strFilePath = root + "\\" + SetEID.ToString() + "\\back\\" + strName;
+                    Act.strFilePath = backFolder + strName;
                     CacheExt.CacheAdd("API", Act, false);
                     return Ok();
                 }

@@ -1014,6 +1014,7 @@ namespace ZenviTo.ViewModels
                                             // 存入部分
 
                                             string desktopPath = Path.Combine(path, item.EID.ToString()) + "\\" + "ReStoreTemp\\";
+                                            System.IO.Directory.CreateDirectory(desktopPath);
                                             String[] files = System.IO.Directory.GetFiles(desktopPath);
                                             foreach (string file in files)
                                             {

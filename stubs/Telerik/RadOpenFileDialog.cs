@@ -5,15 +5,15 @@ namespace Telerik.Windows.Controls
 {
     public class RadOpenFileDialog
     {
-        private readonly OpenFileDialog _dialog = new OpenFileDialog();
-
         public bool? DialogResult { get; private set; }
 
-        public string FileName => _dialog.FileName;
+        public string FileName { get; private set; } = "";
 
         public void ShowDialog()
         {
-            DialogResult = _dialog.ShowDialog();
+            var dialog = new OpenFileDialog();
+            DialogResult = dialog.ShowDialog();
+            FileName = dialog.FileName;
         }
     }
 }

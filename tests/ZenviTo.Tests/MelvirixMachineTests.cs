@@ -179,7 +179,7 @@ namespace ZenviTo.Tests
 
             File.WriteAllText(tool.FilePath, "changed");
             M.CncTOOLFileUpload(folder, tool.FileName);
-            TestHelpers.WaitFor(() => File.ReadAllText(F.OnDrive("DAT", "TOOL.OFS")) == "changed");
+            TestHelpers.WaitFor(() => TestHelpers.TryRead(F.OnDrive("DAT", "TOOL.OFS")) == "changed");
         }
 
         [Fact]
@@ -188,7 +188,7 @@ namespace ZenviTo.Tests
             TestHelpers.Write(F.OnDrive("LOG", "ALLLOG.LOG"), "log");
             string local = F.Local + "\\ALLLOG.LOG";
             M.GetUserOperationRecordDowload(local);
-            TestHelpers.WaitFor(() => File.Exists(local) && File.ReadAllText(local) == "log");
+            TestHelpers.WaitFor(() => TestHelpers.TryRead(local) == "log");
         }
 
         [Fact]
@@ -200,8 +200,7 @@ namespace ZenviTo.Tests
 
             Assert.Equal(4, M.CNC.OfsType);
             M.WriteCutter(new ToollifeData() { Index = 2, LENGTH_GEOM = 10.5, LENGTH_WEAR = 0.1, RADIUS_GEOM = 4, RADIUS_WEAR = 0.2 });
-            TestHelpers.WaitFor(() => M.CNC.ToollifeList.ToList().Any(t => t.Index == 2 && t.LENGTH_GEOM == 10.5 && t.RADIUS_WEAR == 0.2));
-            Assert.Equal(M.CNC.UseNo, M.CNC.ToollifeList.Count);
+            TestHelpers.WaitFor(() => M.CNC.ToollifeList.Count == M.CNC.UseNo && M.CNC.ToollifeList.ToList().Any(t => t.Index == 2 && t.LENGTH_GEOM == 10.5 && t.RADIUS_WEAR == 0.2));
 
             M.WriteWorkOffset(new WorkOffsetData() { Index = 55, X = 1, Y = 2, Z = 3 });
             TestHelpers.WaitFor(() => { M.ReadWorkOffset(); var g55 = M.CNC.WorkOffsetList.Single(w => w.Index == 55); return g55.X == 1 && g55.Y == 2 && g55.Z == 3; });

@@ -45,6 +45,19 @@ namespace ZenviTo.Tests
             }
         }
 
+        /// <summary>The text of a file, or null while it is missing or still open for writing.</summary>
+        public static string TryRead(string path)
+        {
+            try
+            {
+                return File.ReadAllText(path);
+            }
+            catch (IOException)
+            {
+                return null;
+            }
+        }
+
         public static string Write(string path, string text)
         {
             Directory.CreateDirectory(Path.GetDirectoryName(path));
