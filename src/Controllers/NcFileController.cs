@@ -336,17 +336,17 @@ namespace ZenviTo.Controllers
                 {
                     if (item.strResult.IndexOf("成功") != -1)
                     {
-                        r.Result = item.FileName + " 檔案"+ (item.Action==1 ? "上傳" : "下載") + "成功";
+                        r.Result = item.FileName + " 檔案"+ (item.Action<=1 ? "上傳" : "下載") + "成功";
                     }
                     else
                     {
-                        r.Result = item.FileName + " 檔案" + (item.Action == 1 ? "上傳" : "下載") + "失敗<br>請確認網際網路連線";
+                        r.Result = item.FileName + " 檔案" + (item.Action <= 1 ? "上傳" : "下載") + "失敗<br>請確認網際網路連線";
 
                     }
                 }
                 else
                 {
-                    r.Result = item.FileName + " 檔案" + (item.Action == 1 ? "上傳" : "下載") + "失敗<br>請確認網際網路連線";
+                    r.Result = item.FileName + " 檔案" + (item.Action <= 1 ? "上傳" : "下載") + "失敗<br>請確認網際網路連線";
 
                 }
 

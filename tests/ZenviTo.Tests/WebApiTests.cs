@@ -183,7 +183,7 @@ namespace ZenviTo.Tests
         {
             string downloaded = TestHelpers.Write(Path.Combine(_m1, "RPG", "Back", "O5"), "G0 X1");
             _db.InsertObject(new NcHistory() { EID = _eid1, FileName = "O5", Action = 2, strResult = "M1 O5 下載成功", strResultID = "Download7", strPath = downloaded });
-            _db.InsertObject(new NcHistory() { EID = _eid1, FileName = "O6", Action = 1, strResult = "M1 O6 上傳失敗", strResultID = "Upload8" });
+            _db.InsertObject(new NcHistory() { EID = _eid1, FileName = "O6", Action = 0, strResult = "M1 O6 上傳失敗", strResultID = "Upload8" });
             var download = Send<Response<List<RetrunAction>>>(HttpMethod.Get, "api/NcFile/GetRunInfo?strResultID=Download7").Data.Single();
             Assert.Equal("O5 檔案下載成功", download.Result);
             Assert.Equal("G0 X1", download.Context);
