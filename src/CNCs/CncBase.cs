@@ -110,9 +110,10 @@ namespace ZenviTo.CNCs
                 EQPSetting = eqpSetting;
                 CNC.EID = this.EID = this.EQPSetting.ID;
                 this.Model = this.EQPSetting.Model;
+                // The subclass starts the thread at the end of its own constructor, so DoReceive
+                // never runs on a half-built object.
                 _CncBase = new System.Threading.Thread(this.MainReceive);                
                 _CncBase.IsBackground = true;
-                _CncBase.Start();
                 CNC.strACTION = "連線中";  
             }
             catch (Exception e)

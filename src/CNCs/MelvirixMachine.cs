@@ -45,7 +45,7 @@ namespace ZenviTo.CNCs
         public bool BolBackToolOk { get; set; } = false;
         List<string> runList = new List<string>() { "RESET", "STOP", "HOLD", "START" };
 
-        List<string> CNC_AXName = new List<string>() { "", "X", "Y", "Z", "A" };
+        List<string> CNC_AXName = new List<string>() { "", "X", "Y", "Z", "A", "5" };
         public List<NcHistory> NCActList = new List<NcHistory>();
         public List<BackHistroy> BackActList = new List<BackHistroy>();
 
@@ -57,7 +57,7 @@ namespace ZenviTo.CNCs
         /// Pre-sizes the position, spindle and servo lists so the reading methods can assign by
         /// index without calling Add. Each position list gets eight zero entries, the spindle list
         /// four meters and the servo list eight. Position and servo values are stored at the index
-        /// equal to the axis number, starting at 1.
+        /// equal to the axis number, starting at 1. The polling thread starts last.
         /// </summary>
         public MelvirixMachine(ref Logger getLog, ref EquipmentTable eqpSetting) : base(ref getLog, ref eqpSetting)
         {
@@ -79,6 +79,7 @@ namespace ZenviTo.CNCs
                 LoadMeter meter = new LoadMeter();
                 CNC.ServoLoadList.Add(meter);
             }
+            _CncBase.Start();
         }
 
         /// <summary>
@@ -246,6 +247,7 @@ namespace ZenviTo.CNCs
                         Log.Trace("AxisName 0 " + ((object[])parameter)[0].ToString());
                         Log.Trace("AxisName 1 " + ((object[])parameter)[1].ToString());
                         Log.Trace("AxisName  2 " + ((object[])parameter)[2].ToString());
+                        CNC.AxisName.Clear();
                         switch (CNC.MaxAxes)
                         {
                             case 2:
@@ -501,7 +503,7 @@ namespace ZenviTo.CNCs
         {
             
             // Axis numbers run from 1 to MaxAxes. They index ServoLoadList, which has eight
-            // entries, and CNC_AXName, which has five.
+            // entries, and CNC_AXName, which names axes 1 to 5 as the init block does.
             for (int i = 1; i <= CNC.MaxAxes; i++)
             {
                 
@@ -616,7 +618,7 @@ namespace ZenviTo.CNCs
             string bstrInf = "";
             RetrunCode = oEZNcAutCom.File_FindDir2(bstrDirName, iType, out bstrInf);
             // The first entry comes from the find call itself and the rest from FindNextDir2. The
-            // loop ends when FindNextDir2 returns 0.
+            // loop ends when FindNextDir2 returns 0 or no entry.
             if (RetrunCode > 0)
             {
                 if (bstrInf != null && bstrInf != "")
@@ -629,7 +631,7 @@ namespace ZenviTo.CNCs
                     DateTime parsedDate;
                     if (DateTime.TryParse(infoFile[2], out parsedDate))
                     {
-                        file.strDatetime = parsedDate.ToString("yyyy-MM-dd hh:mm");
+                        file.strDatetime = parsedDate.ToString("yyyy-MM-dd HH:mm");
                     }
                     else
                     {
@@ -644,7 +646,7 @@ namespace ZenviTo.CNCs
                     RetrunCode = oEZNcAutCom.File_FindNextDir2(out bstrInf);
                     if (bstrInf == null)
                     {
-                        RetrunCode = -1;
+                        RetrunCode = 0;
                     }
                     if (bstrInf != "" && bstrInf != null)
                     {
@@ -655,7 +657,7 @@ namespace ZenviTo.CNCs
                         DateTime parsedDate;
                         if (DateTime.TryParse(infoFile[2], out parsedDate))
                         {
-                            file.strDatetime = parsedDate.ToString("yyyy-MM-dd hh:mm");
+                            file.strDatetime = parsedDate.ToString("yyyy-MM-dd HH:mm");
                         }
                         else
                         {
@@ -687,7 +689,7 @@ namespace ZenviTo.CNCs
                     DateTime parsedDate;
                     if (DateTime.TryParse(infoFile[2], out parsedDate))
                     {
-                        file.strDatetime = parsedDate.ToString("yyyy-MM-dd hh:mm");
+                        file.strDatetime = parsedDate.ToString("yyyy-MM-dd HH:mm");
                     }
                     else
                     {
@@ -702,7 +704,7 @@ namespace ZenviTo.CNCs
                     RetrunCode = oEZNcAutCom.File_FindNextDir2(out bstrInf);
                     if (bstrInf == null)
                     {
-                        RetrunCode = -1;
+                        RetrunCode = 0;
                     }
                     if (bstrInf != "" && bstrInf != null)
                     {
@@ -713,7 +715,7 @@ namespace ZenviTo.CNCs
                         DateTime parsedDate;
                         if (DateTime.TryParse(infoFile[2], out parsedDate))
                         {
-                            file.strDatetime = parsedDate.ToString("yyyy-MM-dd hh:mm");
+                            file.strDatetime = parsedDate.ToString("yyyy-MM-dd HH:mm");
                         }
                         else
                         {
@@ -755,7 +757,7 @@ namespace ZenviTo.CNCs
                     DateTime parsedDate;
                     if (DateTime.TryParse(infoFile[2], out parsedDate))
                     {
-                        file.strDatetime = parsedDate.ToString("yyyy-MM-dd hh:mm");
+                        file.strDatetime = parsedDate.ToString("yyyy-MM-dd HH:mm");
                     }
                     else
                     {
@@ -783,7 +785,7 @@ namespace ZenviTo.CNCs
                             DateTime parsedDate;
                             if (DateTime.TryParse(infoFile[2], out parsedDate))
                             {
-                                file.strDatetime = parsedDate.ToString("yyyy-MM-dd hh:mm");
+                                file.strDatetime = parsedDate.ToString("yyyy-MM-dd HH:mm");
                             }
                             else
                             {
@@ -824,7 +826,7 @@ namespace ZenviTo.CNCs
                     DateTime parsedDate;
                     if (DateTime.TryParse(infoFile[2], out parsedDate))
                     {
-                        file.strDatetime = parsedDate.ToString("yyyy-MM-dd hh:mm");
+                        file.strDatetime = parsedDate.ToString("yyyy-MM-dd HH:mm");
                     }
                     else
                     {
@@ -849,7 +851,7 @@ namespace ZenviTo.CNCs
                             DateTime parsedDate;
                             if (DateTime.TryParse(infoFile[2], out parsedDate))
                             {
-                                file.strDatetime = parsedDate.ToString("yyyy-MM-dd hh:mm");
+                                file.strDatetime = parsedDate.ToString("yyyy-MM-dd HH:mm");
                             }
                             else
                             {
@@ -888,7 +890,7 @@ namespace ZenviTo.CNCs
                     DateTime parsedDate;
                     if (DateTime.TryParse(infoFile[2], out parsedDate))
                     {
-                        file.strDatetime = parsedDate.ToString("yyyy-MM-dd hh:mm");
+                        file.strDatetime = parsedDate.ToString("yyyy-MM-dd HH:mm");
                     }
                     else
                     {
@@ -913,7 +915,7 @@ namespace ZenviTo.CNCs
                             DateTime parsedDate;
                             if (DateTime.TryParse(infoFile[2], out parsedDate))
                             {
-                                file.strDatetime = parsedDate.ToString("yyyy-MM-dd hh:mm");
+                                file.strDatetime = parsedDate.ToString("yyyy-MM-dd HH:mm");
                             }
                             else
                             {
@@ -981,10 +983,8 @@ namespace ZenviTo.CNCs
 
         /// <summary>
         /// Queued delete. IDestType 1 and 2 delete from IC1 and 3 deletes from FUSB. Any other
-        /// value deletes from CurrDirName with the name reduced to its integer form, for example
-        /// "0100" becomes "100". A name that is not numeric throws inside the queued action and is
-        /// only logged. BolInit is cleared only when no exception occurs, so the next poll re-reads
-        /// the file list.
+        /// value deletes from CurrDirName under the name as listed. BolInit is cleared only when no
+        /// exception occurs, so the next poll re-reads the file list.
         /// </summary>
         public override void CncFileDelete(string NCName, int IDestType)
         {
@@ -1008,7 +1008,7 @@ namespace ZenviTo.CNCs
                             RetrunCode = oEZNcAutCom.File_Delete2(CNC.DriverName + @"\FUSB\" + NCName);
                             break;
                         default:
-                            string bstrSrcFileName = CNC.CurrDirName + Convert.ToInt32(NCName).ToString();
+                            string bstrSrcFileName = CNC.CurrDirName + NCName;
                             RetrunCode = oEZNcAutCom.File_Delete2(bstrSrcFileName);
                             break;
                     }
@@ -1118,8 +1118,7 @@ namespace ZenviTo.CNCs
                                 Log.Error($"{CNC.MachName}   {NCName}  下載失敗 {MapCode.RetrunCode[RetrunCode.ToString("X4")]} ");
                             }
                             break;
-                        // The default branch uses NCName as given, without the integer conversion
-                        // that CncFileDelete applies.
+                        // The default branch uses NCName as given, as CncFileDelete does.
                         default://SD&ALL
                             string bstrSrcFileName = CNC.CurrDirName + NCName;
                             Log.Info(CNC.MachName + " bstrSrcFileName " + bstrSrcFileName);
@@ -1169,11 +1168,10 @@ namespace ZenviTo.CNCs
                         case 1://CF
                             FileInfo fileNC = new FileInfo(localPath);
                             strpath = CNC.DriverName + @"\IC1\" + fileNC.Name;
-                            // The file is opened before the local read, so a missing local file
-                            // throws after the controller file is already open. In that case
-                            // File_CloseFile3 below is not reached.
-                            RetrunCode = oEZNcAutCom.File_OpenFile4(strpath, 3);
+                            // The local file is read before the controller file is opened, so a
+                            // missing local file throws before anything is left open.
                             byte[] readfile = File.ReadAllBytes(fileNC.FullName);
+                            RetrunCode = oEZNcAutCom.File_OpenFile4(strpath, 3);
                             GetObject.DateTime = DateTime.Now;
                             RetrunCode = oEZNcAutCom.File_WriteFile(readfile);
                             GetObject.strMapCode = MapCode.RetrunCode[RetrunCode.ToString("X4")];
@@ -1196,8 +1194,8 @@ namespace ZenviTo.CNCs
                             FileInfo fileNC02 = new FileInfo(localPath);
                             GetObject.DateTime = DateTime.Now;
                             string strpath02 = CNC.DriverName + @"\IC1\" + fileNC02.Name;
-                            RetrunCode = oEZNcAutCom.File_OpenFile4(strpath02, 3);
                             byte[] readfile02 = File.ReadAllBytes(fileNC02.FullName);
+                            RetrunCode = oEZNcAutCom.File_OpenFile4(strpath02, 3);
                             GetObject.DateTime = DateTime.Now;
                             RetrunCode = oEZNcAutCom.File_WriteFile(readfile02);
                             GetObject.strMapCode = MapCode.RetrunCode[RetrunCode.ToString("X4")];
@@ -1219,8 +1217,8 @@ namespace ZenviTo.CNCs
                             FileInfo fileNC03 = new FileInfo(localPath);
                             GetObject.FileName = fileNC03.Name;
                             string strpath03 = CNC.DriverName + @"\FUSB\" + fileNC03.Name;
-                            RetrunCode = oEZNcAutCom.File_OpenFile4(strpath03, 3);
                             byte[] readfile03 = File.ReadAllBytes(fileNC03.FullName);
+                            RetrunCode = oEZNcAutCom.File_OpenFile4(strpath03, 3);
                             GetObject.DateTime = DateTime.Now;
                             RetrunCode = oEZNcAutCom.File_WriteFile(readfile03);
                             GetObject.strMapCode = MapCode.RetrunCode[RetrunCode.ToString("X4")];
@@ -1248,10 +1246,9 @@ namespace ZenviTo.CNCs
                             int iMode = Convert.ToInt32(FILE.OVERWRITE);
                             GetObject.DateTime = DateTime.Now;
 
-                            RetrunCode = oEZNcAutCom.File_OpenNCFile2(bstrDestFileName, iMode);
-
                             using (FileStream fs = new FileStream(localPath, FileMode.Open, FileAccess.Read))
                             {
+                                RetrunCode = oEZNcAutCom.File_OpenNCFile2(bstrDestFileName, iMode);
                                 Int64 length = fs.Length;
                                 // The buffer is sized to the whole file, so normally one write
                                 // sends everything. A short read is copied into an array of
@@ -1330,8 +1327,8 @@ namespace ZenviTo.CNCs
                     string[] splitName = strFileName.Split('_');
                     FileInfo file = new FileInfo(localPath + strFileName);
                     string strpath = CNC.DriverName + @"\DAT\" + file.Name.Replace(splitName[0] + "_", "");
-                    RetrunCode = oEZNcAutCom.File_OpenFile4(strpath, 3);
                     byte[] readfile = File.ReadAllBytes(file.FullName);
+                    RetrunCode = oEZNcAutCom.File_OpenFile4(strpath, 3);
                     RetrunCode = oEZNcAutCom.File_WriteFile(readfile);
                     RetrunCode = oEZNcAutCom.File_CloseFile3();
                     Log.Info("Run CncTOOLFileUpload Result " + RetrunCode.ToString("X4"));
@@ -1654,8 +1651,8 @@ namespace ZenviTo.CNCs
             if (File.Exists(localPath))
             {
                 strpath = CNC.DriverName + strDistPathFulllName;
-                RetrunCode = oEZNcAutCom.File_OpenFile4(strpath, 3);
                 byte[] readfile = File.ReadAllBytes(localPath);
+                RetrunCode = oEZNcAutCom.File_OpenFile4(strpath, 3);
                 RetrunCode = oEZNcAutCom.File_WriteFile(readfile);
                 RetrunCode = oEZNcAutCom.File_CloseFile3();
                 Log.Info("Run CncBackReStory " + localPath + " Result " + RetrunCode.ToString("X4"));
@@ -1798,7 +1795,7 @@ namespace ZenviTo.CNCs
         /// Reads tool offsets 1 to UseNo into ToollifeList, adding an entry for any index not
         /// present. OfsType 1 reads one value, 4 reads four and 6 reads nine. Other types leave the
         /// entries without offset values. This runs on the caller's thread, not through QueueMag.
-        /// Every exception is swallowed.
+        /// An exception is logged and ends the read.
         /// </summary>
         public override void ReadCutter()
         {
@@ -1855,8 +1852,9 @@ namespace ZenviTo.CNCs
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Log.Error($" {GetType().Name}  {ex}  ");
             }
         }
 
@@ -1990,8 +1988,8 @@ namespace ZenviTo.CNCs
 
         /// <summary>
         /// Queued work-offset write for axes 1 to MaxAxes. GetData.Index chooses the offset set
-        /// with the same numbering ReadWorkOffset uses, 54 to 60. val keeps its last assigned value
-        /// across iterations.
+        /// with the same numbering ReadWorkOffset uses, 54 to 60. Axes past 4 have no field here
+        /// and are not written, as ReadWorkOffset does not store them.
         /// </summary>
         public override void WriteWorkOffset(WorkOffsetData GetData)
         {
@@ -2016,6 +2014,8 @@ namespace ZenviTo.CNCs
                         case 4:
                             val = Convert.ToDouble(GetData.A);
                             break;
+                        default:
+                            continue;
                     }
                     RetrunCode = oEZNcAutCom.Tool_SetToolWorkOffset2(i, GetData.Index, val, err);
                 }

@@ -3,7 +3,8 @@
 // MelvirixMachine calls. Its drive is a local folder: EZNC_ROOT, else EZNC under the program's
 // folder, then one subfolder per controller address. Paths that start with the drive name map
 // into that folder; any other path is the PC's own. Common variables and tool and work offsets are
-// kept in memory per controller address. Error codes are those of CNCs/Enum.cs.
+// kept in memory per controller address. The axis count is EZNC_AXES when the address is set,
+// else 3. A listing ends with no entry (null). Error codes are those of CNCs/Enum.cs.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -28,11 +29,13 @@ namespace EZNCAUTLib
         private List<string> _listing;
         private int _next;
         private FileStream _file;
+        private int _axes;
 
         public int SetTCPIPProtocol(string address, int port)
         {
             string baseDir = Environment.GetEnvironmentVariable("EZNC_ROOT") ?? Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "EZNC");
             _root = Path.Combine(baseDir, address);
+            _axes = int.TryParse(Environment.GetEnvironmentVariable("EZNC_AXES"), out int axes) ? axes : 3;
             lock (Memory)
             {
                 if (!Memory.TryGetValue(address, out _values)) Memory[address] = _values = new Dictionary<string, double>();
@@ -88,7 +91,7 @@ namespace EZNCAUTLib
         {
             if (_listing == null || _next >= _listing.Count)
             {
-                info = "";
+                info = null;
                 return 0;
             }
             info = _listing[_next++];
@@ -164,7 +167,7 @@ namespace EZNCAUTLib
 
         public int Parameter_GetData3(int section, int number, int count, int axis, out object value)
         {
-            value = number == 1026 ? new object[] { "X", "Y", "Z" } : new object[] { 3 };
+            value = number == 1026 ? new object[] { "X", "Y", "Z" } : new object[] { _axes };
             return 0;
         }
 

@@ -20,7 +20,7 @@ namespace ZenviTo.Tests
             string root = Path.Combine(Path.GetTempPath(), "zenvito-eznc-" + Guid.NewGuid().ToString("N"));
             Environment.SetEnvironmentVariable("EZNC_ROOT", root);
             Drive = Path.Combine(root, "127.0.0.1");
-            TestHelpers.Write(Path.Combine(Drive, "PRG", "USER", "100"), "O100");
+            File.SetLastWriteTime(TestHelpers.Write(Path.Combine(Drive, "PRG", "USER", "100"), "O100"), new DateTime(2026, 12, 1, 15, 30, 0));
             TestHelpers.Write(Path.Combine(Drive, "IC1", "O200.NC"), "O200");
             TestHelpers.Write(Path.Combine(Drive, "FUSB", "O300.NC"), "O300");
             Directory.CreateDirectory(Local);
@@ -63,7 +63,7 @@ namespace ZenviTo.Tests
             Assert.Equal("MEM", M.CNC.AutMsg);
             Assert.Equal("START", M.CNC.RunMsg);
             Assert.Equal("1000", M.CNC.MainPrg);
-            TestHelpers.WaitFor(() => M.CNC.FileList.ToList().Any(f => f.Name == "100" && f.IType == 0)
+            TestHelpers.WaitFor(() => M.CNC.FileList.ToList().Any(f => f.Name == "100" && f.IType == 0 && f.strDatetime == "2026-12-01 15:30")
                 && M.CNC.FileList.ToList().Any(f => f.Name == "O200.NC" && f.IType == 1 && f.Size == 4)
                 && M.CNC.FileList.ToList().Any(f => f.Name == "O300.NC" && f.IType == 3));
         }
@@ -118,11 +118,38 @@ namespace ZenviTo.Tests
         {
             string ic1 = TestHelpers.Write(F.OnDrive("IC1", "DEL.NC"), "x");
             string usb = TestHelpers.Write(F.OnDrive("FUSB", "DEL.NC"), "x");
-            string user = TestHelpers.Write(F.OnDrive("PRG", "USER", "700"), "x");
+            string user = TestHelpers.Write(F.OnDrive("PRG", "USER", "0700"), "x");
             M.CncFileDelete("DEL.NC", 2);
             M.CncFileDelete("DEL.NC", 3);
             M.CncFileDelete("0700", 0);
             TestHelpers.WaitFor(() => !File.Exists(ic1) && !File.Exists(usb) && !File.Exists(user));
+        }
+
+        [Fact]
+        public void AFiveAxisMachineReadsItsServosAndWritesOnlyTheOffsetsItHas()
+        {
+            Logger logger = LogManager.GetCurrentClassLogger();
+            var equipment = new EquipmentTable() { ID = 5, MachName = "M5", IP = "127.0.0.2", Port = 683 };
+            Environment.SetEnvironmentVariable("EZNC_AXES", "5");
+            var machine = new MelvirixMachine(ref logger, ref equipment);
+            try
+            {
+                TestHelpers.WaitFor(() => machine.CNC.BolConn && machine.CNC.MaxAxes == 5);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("EZNC_AXES", null);
+            }
+            machine.CncSv_Load();
+            Assert.Equal("5", machine.CNC.ServoLoadList[5].Name);
+            Assert.Equal(53, machine.CNC.ServoLoadList[5].Value);
+
+            var controller = new EZNCAUTLib.DispEZNcCommunication();
+            controller.SetTCPIPProtocol("127.0.0.2", 683);
+            machine.WriteWorkOffset(new WorkOffsetData() { Index = 54, X = 1, Y = 2, Z = 3, A = 4 });
+            TestHelpers.WaitFor(() => controller.Tool_GetToolWorkOffset2(4, 54, out double a) == 0 && a == 4);
+            controller.Tool_GetToolWorkOffset2(5, 54, out double fifth);
+            Assert.Equal(0, fifth);
         }
 
         private void RunBackup(Action queue)
