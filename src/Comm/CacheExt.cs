@@ -11,7 +11,7 @@ namespace ZenviTo.Comm
         // Gets the instance of the core .Net 4 cache
         private static ObjectCache _Cache = MemoryCache.Default;
 
-        // Contains values to set various aspects of the cache's behavior such as expiration etc
+        // Holds the removal callback that each entry's own policy is given in CacheAdd
         private static CacheItemPolicy _policy = new CacheItemPolicy();
 
         // Removes the item by a call back if the value has expired
@@ -70,15 +70,16 @@ namespace ZenviTo.Comm
         /// <param name="bolExper">請設定為True 如設定為False 會導致 物件無法依照時間回收導致記憶體用完 TOP1.8GB</param>
         public static void CacheAdd<T>(string strKey, T addObject,bool bolExper) where T : class
         {          
-            if (bolExper)  _policy.AbsoluteExpiration = System.DateTime.Now + TimeSpan.FromMinutes(30);
+            CacheItemPolicy policy = new CacheItemPolicy() { RemovedCallback = _policy.RemovedCallback };
+            if (bolExper)  policy.AbsoluteExpiration = System.DateTime.Now + TimeSpan.FromMinutes(30);
             T cacheItem = _Cache[strKey] as T;
             if (cacheItem != null)
             {
-                _Cache[strKey] = addObject;
+                _Cache.Set(strKey, addObject, policy);
             }
             if (cacheItem == null)
             {
-                _Cache.Add(strKey, addObject, _policy);
+                _Cache.Add(strKey, addObject, policy);
             }          
         }
 

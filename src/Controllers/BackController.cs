@@ -132,9 +132,8 @@ namespace ZenviTo.Controllers
                             }
                             break;
                     }
-
-                    CacheExt.CacheAdd("API", Act, false);
                 }
+                CacheExt.CacheAdd("API", Act, false);
 
                 return Ok(uploadResponse);
             }
@@ -219,12 +218,14 @@ namespace ZenviTo.Controllers
             try
             {
                 EquipmentTable vEqp = _DBL.Query<EquipmentTable>(SqlText, parameters).FirstOrDefault();
+                if (vEqp == null) return BadRequest("無 " + SetEID.ToString() + " EID");
                 string root = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"App_Data");
                 bool exists = Directory.Exists(root);
                 if (!exists)
                 {
                     Directory.CreateDirectory(root);
                 }
+                if (!Directory.Exists(root + "\\" + vEqp.MachName.ToString() + "\\BACKUP\\")) return BadRequest("無備份資料");
                 string[] vfiles2 = Directory.GetFiles(root + "\\" + vEqp.MachName.ToString() + "\\BACKUP\\");
 
                 List<string> files = new List<string>();
@@ -236,7 +237,7 @@ namespace ZenviTo.Controllers
 
 
 
-                string zipCreatePath = root + "\\" + vEqp.MachName.ToString() + "\\back.zip";
+                string zipCreatePath = root + "\\" + vEqp.MachName.ToString() + "\\back" + Guid.NewGuid().ToString("N") + ".zip";
 
                 if (System.IO.File.Exists(zipCreatePath)) System.IO.File.Delete(zipCreatePath);
                 using (ZipArchive archive = System.IO.Compression.ZipFile.Open(zipCreatePath, ZipArchiveMode.Create))
@@ -247,7 +248,7 @@ namespace ZenviTo.Controllers
                     }
                 }
 
-                FileStream fileStream = new FileStream(zipCreatePath, FileMode.Open);
+                FileStream fileStream = new FileStream(zipCreatePath, FileMode.Open, FileAccess.Read, FileShare.Read, 4096, FileOptions.DeleteOnClose);
 
                 HttpResponseMessage result = new HttpResponseMessage(HttpStatusCode.OK);
                 result.Content = new StreamContent(fileStream);

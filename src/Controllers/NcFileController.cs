@@ -153,7 +153,7 @@ namespace ZenviTo.Controllers
                     switch (item.Headers.ContentDisposition.Name.Trim('\"'))
                     {
                         case "File":
-                            var fileName = item.Headers.ContentDisposition.FileName.Trim('\"');
+                            var fileName = item.Headers.ContentDisposition.FileName?.Trim('\"');
                             var fileBytes = await item.ReadAsByteArrayAsync();
                             if (fileName == null || fileName.Length == 0)
                                 return BadRequest("無檔案名，請檢查是否有附加檔案");
