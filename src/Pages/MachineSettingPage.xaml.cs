@@ -211,7 +211,7 @@ namespace ZenviTo.Pages
                             // back so the next edit of this row takes the update branch.
                             if (editItem.ID == 0)
                             {
-                                Match m = Regex.Match(NowObj.MachName, "^[0-9a-zA-Z]*$");
+                                Match m = Regex.Match(editItem.MachName, "^[0-9a-zA-Z]*$");
                                 if (!m.Success)//不成功表示有非法字符存在  
                                 {
                                     MessageBox.Show("機台名稱 只可填英、數之組合", "警告", MessageBoxButton.YesNoCancel, MessageBoxImage.Warning, MessageBoxResult.Yes);
@@ -222,20 +222,20 @@ namespace ZenviTo.Pages
                             }
                             else
                             {
-                                Match m = Regex.Match(NowObj.MachName, "^[0-9a-zA-Z]*$");
+                                Match m = Regex.Match(editItem.MachName, "^[0-9a-zA-Z]*$");
                                 if (!m.Success)//不成功表示有非法字符存在  
                                 {
                                     MessageBox.Show("機台名稱 只可填英、數之組合", "警告", MessageBoxButton.YesNoCancel, MessageBoxImage.Warning, MessageBoxResult.Yes);
                                     return;
                                 }
 
-                                var equip = AllEQP.Where(r => r.MachName == NowObj.MachName && r.ID != NowObj.ID).FirstOrDefault();
+                                var equip = AllEQP.Where(r => r.MachName == editItem.MachName && r.ID != editItem.ID).FirstOrDefault();
                                 if (equip != null)
                                 {
                                     MessageBox.Show("機台名稱 已存在", "警告", MessageBoxButton.YesNoCancel, MessageBoxImage.Warning, MessageBoxResult.Yes);
                                     return;
                                 }
-                                _DBL.Update(NowObj);
+                                _DBL.Update(editItem);
                             }
                             OnPropertyChanged("NowObj");
                             OnPropertyChanged("SelectIModel");

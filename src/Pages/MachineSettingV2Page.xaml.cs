@@ -88,7 +88,7 @@ namespace ZenviTo.Pages
                         edit.MachName = "";
                         return;
                     }
-                    _DBL.InsertObject(edit);
+                    edit.ID = _DBL.InsertObject(edit).ToInt32OrDefault();
                 }
             }
 

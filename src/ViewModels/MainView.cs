@@ -72,7 +72,7 @@ namespace ZenviTo.ViewModels
             bool exists = System.IO.Directory.Exists(path);
             if (!exists)
             {
-                System.IO.Directory.CreateDirectory("App_Data");
+                System.IO.Directory.CreateDirectory(path);
             }
             _TcomSend = new Thread(DoSendData) { IsBackground = true };        
             _TcomConnEqp = Task.Factory.StartNew(() => DoConnEqp());
@@ -341,7 +341,7 @@ namespace ZenviTo.ViewModels
                         foreach (var item in _EQPList)
                         {
 
-                            var v = CncInfoList.Where(r => r.MachName == item.CNC.MachName).First();
+                            var v = CncInfoList.Where(r => r.MachName == item.CNC.MachName).FirstOrDefault();
                             if (v != null)
                             {
                                 v.BolConn = item.CNC.BolConn;
@@ -456,8 +456,9 @@ namespace ZenviTo.ViewModels
                                     }
 
                                 }
-                                catch (Exception)
+                                catch (Exception e)
                                 {
+                                    logger.Error($" {this.GetType().Name}  {e}  ");
                                 }
 
 
@@ -497,9 +498,9 @@ namespace ZenviTo.ViewModels
                                             _DBL.InsertObject<ZenviTo.Models.NcHistory>(k);
 
                                         }
-                                        catch (Exception )
+                                        catch (Exception e)
                                         {
-
+                                            logger.Error($" {this.GetType().Name}  {e}  ");
 
                                         }
 
@@ -1062,8 +1063,9 @@ namespace ZenviTo.ViewModels
                                                             _DBL.InsertObject<ZenviTo.Models.BackHistroy>(strr);
                                                         }
                                                     }
-                                                    catch (Exception)
+                                                    catch (Exception e)
                                                     {
+                                                        logger.Error($" {this.GetType().Name}  {e}  ");
                                                     }
                                                 }
                                             }
