@@ -197,7 +197,7 @@ namespace ZenviTo.Controllers
                     }
                 }
 
-                if (Act.strTo == "")
+                if (string.IsNullOrEmpty(Act.strTo))
                 {
                     return BadRequest("SetEID 不得為空");
                 }

@@ -150,6 +150,9 @@ namespace ZenviTo.Tests
             var action = TakeAction();
             Assert.Equal(new[] { "PostNcUpload", _eid1.ToString(), "UP.NC", "3", id }, new[] { action.strAction, action.strTo, action.strFileName, action.IDestType.ToString(), action.strResultID });
             Assert.Equal("O1", File.ReadAllText(action.strFilePath));
+            var noMachine = new MultipartFormDataContent();
+            noMachine.Add(new ByteArrayContent(new byte[] { 79, 49 }), "File", "UP.NC");
+            Assert.Equal(HttpStatusCode.BadRequest, Status(HttpMethod.Post, "api/NcFile/PostNcUpload", noMachine));
             Assert.Equal(HttpStatusCode.UnsupportedMediaType, Status(HttpMethod.Post, "api/NcFile/PostNcUpload", new StringContent("x")));
         }
 
