@@ -13,8 +13,8 @@ namespace ZenviTo.CNCs
         #region Constant
 
         protected ushort FFlibHndl;
-        protected Logger bq;
-        protected Thread _CncBase;
+        protected Logger logger;
+        protected Thread _ReceiveThread;
         protected Thread _CncBase2;
 
         #endregion
@@ -106,19 +106,19 @@ namespace ZenviTo.CNCs
             {
                 CNC.CncGuid = this.CncGuid;
                 CNC.MachName = eqpSetting.MachName;
-                bq = getLog;
+                logger = getLog;
                 EQPSetting = eqpSetting;
                 CNC.EID = this.EID = this.EQPSetting.ID;
                 this.Model = this.EQPSetting.Model;
                 // The subclass starts the thread at the end of its own constructor, so DoReceive
                 // never runs on a half-built object.
-                _CncBase = new System.Threading.Thread(this.MainReceive);                
-                _CncBase.IsBackground = true;
+                _ReceiveThread = new System.Threading.Thread(this.MainReceive);                
+                _ReceiveThread.IsBackground = true;
                 CNC.strACTION = "連線中";  
             }
             catch (Exception e)
             {
-                bq.Error(string.Format(" {0} 初始化失敗 {1}", GetType().Name, e));
+                logger.Error(string.Format(" {0} 初始化失敗 {1}", GetType().Name, e));
             }
         }
 
@@ -135,11 +135,11 @@ namespace ZenviTo.CNCs
                 }
                 catch (Exception eq)
                 {
-                    bq.Error(string.Format(" {0}  {1}", GetType().Name, eq));
+                    logger.Error(string.Format(" {0}  {1}", GetType().Name, eq));
                 }
                 if (this.IReadError > 10)
                 {
-                    bq.Fatal(string.Format(" {0} DoReceive ERROR COUNT {1} ConnMethod 準備重連 ", GetType().Name, this.IReadError));
+                    logger.Fatal(string.Format(" {0} DoReceive ERROR COUNT {1} ConnMethod 準備重連 ", GetType().Name, this.IReadError));
                     this.reconn = true;
                 }                
             }

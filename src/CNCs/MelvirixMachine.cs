@@ -31,10 +31,6 @@ namespace ZenviTo.CNCs
         private int lMachine = 2;
         private int lTimeOut = 10;
         public int SysType = 0;
-        /// <summary>
-        /// Holds the poll counter used by DoReceive. The file list is re-read every 30 polls, and
-        /// the counter is reset when that happens.
-        /// </summary>
         private TimeSpan spWorkMin;
         public bool BolBackOk { get; set; } = false;
         public int IBackType { get; set; } = 0;
@@ -49,7 +45,11 @@ namespace ZenviTo.CNCs
         public List<NcHistory> NCActList = new List<NcHistory>();
         public List<BackHistroy> BackActList = new List<BackHistroy>();
 
-        private int i = 0;
+        /// <summary>
+        /// Holds the poll counter used by DoReceive. The file list is re-read every 30 polls, and
+        /// the counter is reset when that happens.
+        /// </summary>
+        private int iPollCount = 0;
 
         public bool BoolAutoNCUpload { get; set; } = false;
 
@@ -79,7 +79,7 @@ namespace ZenviTo.CNCs
                 LoadMeter meter = new LoadMeter();
                 CNC.ServoLoadList.Add(meter);
             }
-            _CncBase.Start();
+            _ReceiveThread.Start();
         }
 
         /// <summary>
@@ -461,9 +461,9 @@ namespace ZenviTo.CNCs
                 }
                 // Every 30 connected polls the file list is re-read, even when no transfer has
                 // happened. The counter is only incremented on connected polls.
-                if (i >= 30)
+                if (iPollCount >= 30)
                 {
-                    i = 0;
+                    iPollCount = 0;
                     MemoryNcInfo();
                 }
                 // Runs at most one queued action per poll, so queued work waits behind the reads
@@ -476,7 +476,7 @@ namespace ZenviTo.CNCs
                     Action eventHandler = QueueMag.Pop();
                     eventHandler.Invoke();
                 }
-                i++;
+                iPollCount++;
             }
         }
 
