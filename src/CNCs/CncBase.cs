@@ -166,12 +166,12 @@ namespace ZenviTo.CNCs
         /// </summary>
         public bool IsGBCode(String str)
         {
-            var doString = System.Text.Encoding.Default.GetBytes(str.ToString());
+            var doString = System.Text.Encoding.Default.GetBytes(str);
             if (doString.Length <= 1)
                 return false;
 
-            var p = Convert.ToUInt32(doString[0]);
-            var e = Convert.ToUInt32(doString[1]);
+            var p = doString[0];
+            var e = doString[1];
             if (p >= 176 && p <= 247 && e >= 160 && e <= 254)
                 return true;
             return false;

@@ -42,11 +42,11 @@ namespace ZenviTo.CNCs
         /// Same value as COMM_NOTSETUP_PROTOCOL, so converting the number to a name or a switch on
         /// it cannot tell the two apart.
         /// </summary>
-        EZNC_COMM_NOTSETUP_PROTOCOL = unchecked((uint)0x80B00302),
-        ME_SYSFUNC_IOCTL_NOTOPEN = unchecked((uint)0x80020102),
-        ME_SYSFUNC_IOCTL_DATA = unchecked((uint)0x80020133),
-        EZNC_ENET_TIMEOUT = unchecked((uint)0x82020014),
-        EZNC_ENET_NOTCONNECT = unchecked((uint)0x8202000a),
+        EZNC_COMM_NOTSETUP_PROTOCOL = 0x80B00302,
+        ME_SYSFUNC_IOCTL_NOTOPEN = 0x80020102,
+        ME_SYSFUNC_IOCTL_DATA = 0x80020133,
+        EZNC_ENET_TIMEOUT = 0x82020014,
+        EZNC_ENET_NOTCONNECT = 0x8202000a,
     };
 
     /// <summary> アラーム種別 </summary>
@@ -68,63 +68,63 @@ namespace ZenviTo.CNCs
         /// Full codes are this 0x8003xxxx base plus an operation group and a low-byte detail, e.g.
         /// 0x80030400 COPY | 0x47 FILEBUSY = 0x80030447 COPY_BUSY.
         /// </summary>
-        ERR = unchecked((uint)0x80030000),
+        ERR = 0x80030000,
         /// <summary>
         /// The bare low-byte values here are the detail part only; compare them against a masked
         /// code, never against a full error value.
         /// </summary>
-        CREATE = unchecked((uint)0xa4),
-        COPY = unchecked((uint)0x80030400),
-        COPY_BUSY = unchecked((uint)0x80030447),
-        COPY_CREATE = unchecked((uint)0x800304a4),
-        COPY_ENTRYOVER = unchecked((uint)0x80030403),
-        COPY_FILEEXIST = unchecked((uint)0x80030401),
-        COPY_FILESYSTEM = unchecked((uint)0x80030443),
-        COPY_ILLEGALNAME = unchecked((uint)0x80030498),
-        COPY_MEMORYOVER = unchecked((uint)0x80030404),
-        COPY_NODIR = unchecked((uint)0x80030491),
-        COPY_NODRIVE = unchecked((uint)0x8003049b),
-        COPY_NOFILE = unchecked((uint)0x80030442),
-        COPY_PLCRUN = unchecked((uint)0x80030446),
-        COPY_PROTECT = unchecked((uint)0x8003044a),
-        COPY_READ_NOTREADABLE = unchecked((uint)0x80030494),
-        COPY_WRITE_NOTWRITABLE = unchecked((uint)0x80030495),
-        COPY_OPEN_CANNOTOPEN = unchecked((uint)0x800304a3),
-        DIR = unchecked((uint)0x80030100),
-        DIR_ALREADYOPENED = unchecked((uint)0x80030101),
-        DIR_DATASIZE = unchecked((uint)0x80030103),
-        DIR_NOTOPEN = unchecked((uint)0x80030190),
-        DIR_READ = unchecked((uint)0x80030194),
-        DIR_NODRIVE = unchecked((uint)0x8003019b),
-        DIR_NODIR = unchecked((uint)0x80030191),
-        FILESYSTEM = unchecked((uint)0x43),
-        FILE = unchecked((uint)0x00030000),
-        FILEBUSY = unchecked((uint)0x47),
-        ILLEGALNAME = unchecked((uint)0x98),
-        NOTOPEN = unchecked((uint)0x90),
-        NODIR = unchecked((uint)0x91),
-        NODRIVE = unchecked((uint)0x9b),
-        NOFILE = unchecked((uint)0x42),
+        CREATE = 0xa4,
+        COPY = 0x80030400,
+        COPY_BUSY = 0x80030447,
+        COPY_CREATE = 0x800304a4,
+        COPY_ENTRYOVER = 0x80030403,
+        COPY_FILEEXIST = 0x80030401,
+        COPY_FILESYSTEM = 0x80030443,
+        COPY_ILLEGALNAME = 0x80030498,
+        COPY_MEMORYOVER = 0x80030404,
+        COPY_NODIR = 0x80030491,
+        COPY_NODRIVE = 0x8003049b,
+        COPY_NOFILE = 0x80030442,
+        COPY_PLCRUN = 0x80030446,
+        COPY_PROTECT = 0x8003044a,
+        COPY_READ_NOTREADABLE = 0x80030494,
+        COPY_WRITE_NOTWRITABLE = 0x80030495,
+        COPY_OPEN_CANNOTOPEN = 0x800304a3,
+        DIR = 0x80030100,
+        DIR_ALREADYOPENED = 0x80030101,
+        DIR_DATASIZE = 0x80030103,
+        DIR_NOTOPEN = 0x80030190,
+        DIR_READ = 0x80030194,
+        DIR_NODRIVE = 0x8003019b,
+        DIR_NODIR = 0x80030191,
+        FILESYSTEM = 0x43,
+        FILE = 0x00030000,
+        FILEBUSY = 0x47,
+        ILLEGALNAME = 0x98,
+        NOTOPEN = 0x90,
+        NODIR = 0x91,
+        NODRIVE = 0x9b,
+        NOFILE = 0x42,
         /// <summary>
         /// Same value as EZ_ERR.NOT_SUPPORT, so the two enums can be compared by number.
         /// </summary>
-        NOT_SUPPORT = unchecked((uint)0x80a00107),
-        PLCRUN = unchecked((uint)0x46),
-        PROTECT = unchecked((uint)0x4a),
-        OVERWRITE = unchecked((uint)0x03),
-        OPEN = unchecked((uint)0xa3),
-        OPEN_ALREADYOPENED = unchecked((uint)0x80b00204),
-        OPEN_FILEEXIST = unchecked((uint)0x80b00203),
-        OPEN_MODE_INVALID = unchecked((uint)0x80b00201),
-        OPEN_CANNOTOPEN = unchecked((uint)0x80b00202),
-        OPEN_CREATE = unchecked((uint)0x80b00205),
-        OPEN_ILLEGALPATH = unchecked((uint)0x80b0020e),
-        OPEN_FILENOTEXIST = unchecked((uint)0x80b0020c),
-        OPEN_OPEN = unchecked((uint)0x80b0020d),
-        READ = unchecked((uint)0x01),
-        READERR = unchecked((uint)0x94),
-        WRITE = unchecked((uint)0x02),
-        WRITEERR = unchecked((uint)0x95),
+        NOT_SUPPORT = 0x80a00107,
+        PLCRUN = 0x46,
+        PROTECT = 0x4a,
+        OVERWRITE = 0x03,
+        OPEN = 0xa3,
+        OPEN_ALREADYOPENED = 0x80b00204,
+        OPEN_FILEEXIST = 0x80b00203,
+        OPEN_MODE_INVALID = 0x80b00201,
+        OPEN_CANNOTOPEN = 0x80b00202,
+        OPEN_CREATE = 0x80b00205,
+        OPEN_ILLEGALPATH = 0x80b0020e,
+        OPEN_FILENOTEXIST = 0x80b0020c,
+        OPEN_OPEN = 0x80b0020d,
+        READ = 0x01,
+        READERR = 0x94,
+        WRITE = 0x02,
+        WRITEERR = 0x95,
     };
 
     /// <summary>
@@ -195,55 +195,55 @@ namespace ZenviTo.CNCs
     /// <summary> 補助機能処理値/状態終了コード定義 </summary>
     public enum EZ_ERR : uint
     {
-        NOT_OPEN = unchecked((uint)0x80a00101),  // コントロールが開いていない
-        NOT_ATTACH = unchecked((uint)0x80a00102),  // 対象CNCと接続されていない
-        NOT_SUPPORT = unchecked((uint)0x80a00107), // このCNCではサポートしていない機能
-        ATTACH_FAILED = unchecked((uint)0x80a00103),  // CNC接続が失敗した
-        DOUBLE_OPEN = unchecked((uint)0x80a00104),  // コントロールを二重に開いた
-        ALREADY_ATTACHED = unchecked((uint)0x80a00108),  // すでにCNC接続されている
-        CANNOT_OPEN = unchecked((uint)0x80a00109),  // 構造体領域確保エラー
-        NULLPTR = unchecked((uint)0x80a0010a),  // NULLポインタエラー
-        OPEN_COMM = unchecked((uint)0x80a0010c),  // オープン通信エラー
+        NOT_OPEN = 0x80a00101,  // コントロールが開いていない
+        NOT_ATTACH = 0x80a00102,  // 対象CNCと接続されていない
+        NOT_SUPPORT = 0x80a00107, // このCNCではサポートしていない機能
+        ATTACH_FAILED = 0x80a00103,  // CNC接続が失敗した
+        DOUBLE_OPEN = 0x80a00104,  // コントロールを二重に開いた
+        ALREADY_ATTACHED = 0x80a00108,  // すでにCNC接続されている
+        CANNOT_OPEN = 0x80a00109,  // 構造体領域確保エラー
+        NULLPTR = 0x80a0010a,  // NULLポインタエラー
+        OPEN_COMM = 0x80a0010c,  // オープン通信エラー
 
         /// <summary>
         /// Control errors carry this flag; the data errors below are built as FLG | DATA |
         /// operation | detail.
         /// </summary>
-        FLG = unchecked((uint)(0x80000000)),  // EZSCコントロールエラー
-        DATA = unchecked((uint)(0x00040000)),  // ユーザーデータ領域エラー
+        FLG = (0x80000000),  // EZSCコントロールエラー
+        DATA = (0x00040000),  // ユーザーデータ領域エラー
 
         /// <summary>
         /// Low-byte details; e.g. DATA_READ 0x80040100 | DATA_AXIS 0xA0 = 0x800401A0
         /// DATA_READ_INVALID_AXIS.
         /// </summary>
-        DATA_ADDR = unchecked((uint)(0x90)),          // アドレス番号エラー
-        DATA_AXIS = unchecked((uint)(0xA0)),          // 制御軸エラー
-        DATA_DATATYPE = unchecked((uint)(0x97)),          // データタイプ指定エラー
-        DATA_ERR = unchecked((uint)(0x80040000)),  //データエラー⑤
-        DATA_LENGTH = unchecked((uint)0x80a0010b),  // データ領域長エラー
-        DATA_RANGE = unchecked((uint)0x80a00106),  // 値の範囲エラー
-        DATA_READ = unchecked((uint)(0x80040100)),  // 読取エラー
-        DATA_READERR = unchecked((uint)(0x9D)),          // データ取得エラー
-        DATA_READONLY = unchecked((uint)0x9B),          // 読み取り専用のアドレス番号
-        DATA_READ_INVALID_AXIS = unchecked((uint)(0x800401A0)),  // READエラー:不正な軸番号
-        DATA_READ_ADDR_INVALID_SYSTEM = unchecked((uint)(0x80040190)),  // READエラー:不正な系統番号
-        DATA_READ_SUBSECT_INVALID = unchecked((uint)(0x80040192)),  // READエラー:サブセクションエラー
-        DATA_READ_READ_NOT_READABLE = unchecked((uint)(0x8004019D)),  // READエラー:リードプロパティのないアドレスのデータ取得
-        DATA_SUBSECTION_INVALID = unchecked((uint)(0x92)),          // サブセクション指定エラー
+        DATA_ADDR = (0x90),          // アドレス番号エラー
+        DATA_AXIS = (0xA0),          // 制御軸エラー
+        DATA_DATATYPE = (0x97),          // データタイプ指定エラー
+        DATA_ERR = (0x80040000),  //データエラー⑤
+        DATA_LENGTH = 0x80a0010b,  // データ領域長エラー
+        DATA_RANGE = 0x80a00106,  // 値の範囲エラー
+        DATA_READ = (0x80040100),  // 読取エラー
+        DATA_READERR = (0x9D),          // データ取得エラー
+        DATA_READONLY = 0x9B,          // 読み取り専用のアドレス番号
+        DATA_READ_INVALID_AXIS = (0x800401A0),  // READエラー:不正な軸番号
+        DATA_READ_ADDR_INVALID_SYSTEM = (0x80040190),  // READエラー:不正な系統番号
+        DATA_READ_SUBSECT_INVALID = (0x80040192),  // READエラー:サブセクションエラー
+        DATA_READ_READ_NOT_READABLE = (0x8004019D),  // READエラー:リードプロパティのないアドレスのデータ取得
+        DATA_SUBSECTION_INVALID = (0x92),          // サブセクション指定エラー
         /// <summary>
         /// Same value as COMM.ERR_DATA_TYPE; DATA_RANGE likewise equals COMM.ERR_DATA_RANGE.
         /// </summary>
-        DATA_TYPE = unchecked((uint)0x80a00105),  // データタイプが一致しない⑦
-        DATA_WRITE = unchecked((uint)(0x80040200)),  // 書込エラー
-        DATA_WRITEERR = unchecked((uint)(0x9E)),          // データセットエラー
-        DATA_WRITE_ADDR_INVALID_SYSTEM = unchecked((uint)(0x80040290)),  // WRITEエラー:不正な系統番号
-        DATA_WRITE_AXIS = unchecked((uint)(0x800402A0)),  // WRITEエラー:不正な軸番号
-        DATA_WRITE_DATATYPE_INVALID = unchecked((uint)(0x80040297)),  // WRITEエラー:データタイプ指定エラー
-        DATA_WRITE_READONLY = unchecked((uint)(0x8004029B)),  // WRITEエラー:書き込み可能なアドレスではない
-        DATA_WRITE_WRITE_NOT_WRITTABLE = unchecked((uint)(0x8004029E)),  // WRITEエラー:ライトプロパティのないアドレスにデータ設定
-        DATA_WRITE_SUBSECT_INVALID = unchecked((uint)(0x80040292)),  // WRITEエラー:サブセクションエラー
+        DATA_TYPE = 0x80a00105,  // データタイプが一致しない⑦
+        DATA_WRITE = (0x80040200),  // 書込エラー
+        DATA_WRITEERR = (0x9E),          // データセットエラー
+        DATA_WRITE_ADDR_INVALID_SYSTEM = (0x80040290),  // WRITEエラー:不正な系統番号
+        DATA_WRITE_AXIS = (0x800402A0),  // WRITEエラー:不正な軸番号
+        DATA_WRITE_DATATYPE_INVALID = (0x80040297),  // WRITEエラー:データタイプ指定エラー
+        DATA_WRITE_READONLY = (0x8004029B),  // WRITEエラー:書き込み可能なアドレスではない
+        DATA_WRITE_WRITE_NOT_WRITTABLE = (0x8004029E),  // WRITEエラー:ライトプロパティのないアドレスにデータ設定
+        DATA_WRITE_SUBSECT_INVALID = (0x80040292),  // WRITEエラー:サブセクションエラー
 
-        PARAM_FILENOTEXIST = unchecked((uint)(0x80B00501)),
+        PARAM_FILENOTEXIST = (0x80B00501),
     };
 
     ///<summary>EZNCの操作関数のエラーコード</summary>
@@ -252,18 +252,18 @@ namespace ZenviTo.CNCs
         /// <summary>
         /// ERR | operation | detail, e.g. 0x80050d00 CURRALM | 0x90 ADDR = 0x80050d90.
         /// </summary>
-        ADDR = unchecked((uint)(0x00000090)),
-        CURRALM = unchecked((uint)(0x80050d00)),
-        CURRALM_ADDR_INVALID_SYSTEM = unchecked((uint)(0x80050d90)),
-        CURRALM_ALMTYPE = unchecked((uint)(0x80050d02)),
-        CURRALM_DATAERR_COMERR = unchecked((uint)(0x80050d03)),
-        CURRALM_DATASIZE_BUFFERERR = unchecked((uint)(0x80050d93)),
-        CURRALM_NOS = unchecked((uint)(0x80050d01)),
-        DATASIZE = unchecked((uint)(0x00000093)),
-        ERR = unchecked((uint)(0x80050000)),
-        GETPRGBLK_ADDR = unchecked((uint)(0x80050c90)),
-        GETPRGBLK = unchecked((uint)(0x80050c00)),
-        OPE = unchecked((uint)(0x00050000)),
+        ADDR = (0x00000090),
+        CURRALM = (0x80050d00),
+        CURRALM_ADDR_INVALID_SYSTEM = (0x80050d90),
+        CURRALM_ALMTYPE = (0x80050d02),
+        CURRALM_DATAERR_COMERR = (0x80050d03),
+        CURRALM_DATASIZE_BUFFERERR = (0x80050d93),
+        CURRALM_NOS = (0x80050d01),
+        DATASIZE = (0x00000093),
+        ERR = (0x80050000),
+        GETPRGBLK_ADDR = (0x80050c90),
+        GETPRGBLK = (0x80050c00),
+        OPE = (0x00050000),
     };
 
     /// <summary> ディスク情報取得 </summary>

@@ -311,8 +311,6 @@ namespace ZenviTo.CNCs
                     RetrunCode = oEZNcAutCom.System_GetSerialNo(out string strSerialNo);
                     if (RetrunCode == 0)
                     {
-                        // The serial text comes from strSerialNo, not from this local.
-                        string SerialHEX = RetrunCode.ToString("X");
                         CNC.SerialNumber = strSerialNo;
                     }
 
@@ -587,10 +585,8 @@ namespace ZenviTo.CNCs
             string bstrMessage = null;
             int iType = Convert.ToInt32(ALM.STOP_CODE);
             RetrunCode = oEZNcAutCom.System_GetAlarm2(iLanguage, iType, out bstrMessage);
-            int cnt = 0;
             if (bstrMessage != null)
             {
-                cnt = bstrMessage.IndexOf('\n');
                 string[] arrMessage = bstrMessage.Split(new string[] { Environment.NewLine }, StringSplitOptions.None);
                 foreach (var msg in arrMessage)
                 {
@@ -1946,7 +1942,6 @@ namespace ZenviTo.CNCs
             {
                 Log.Info("Run WriteCutter");
                 int state = 0;
-                double value = GetObject.Offset;
                 switch (CNC.OfsType)
                 {
                     case 1:
@@ -1954,7 +1949,7 @@ namespace ZenviTo.CNCs
                         break;
                     case 4:
                         RetrunCode = oEZNcAutCom.Tool_SetOffset(CNC.OfsType, 0, GetObject.Index, GetObject.LENGTH_GEOM, state);
-                        RetrunCode = RetrunCode = oEZNcAutCom.Tool_SetOffset(CNC.OfsType, 1, GetObject.Index, GetObject.LENGTH_WEAR, state);
+                        RetrunCode = oEZNcAutCom.Tool_SetOffset(CNC.OfsType, 1, GetObject.Index, GetObject.LENGTH_WEAR, state);
                         RetrunCode = oEZNcAutCom.Tool_SetOffset(CNC.OfsType, 2, GetObject.Index, GetObject.RADIUS_GEOM, state);
                         RetrunCode = oEZNcAutCom.Tool_SetOffset(CNC.OfsType, 3, GetObject.Index, GetObject.RADIUS_WEAR, state);
                         break;
@@ -2003,16 +1998,16 @@ namespace ZenviTo.CNCs
                     switch (i)
                     {
                         case 1:
-                            val = Convert.ToDouble(GetData.X);
+                            val = GetData.X;
                             break;
                         case 2:
-                            val = Convert.ToDouble(GetData.Y);
+                            val = GetData.Y;
                             break;
                         case 3:
-                            val = Convert.ToDouble(GetData.Z);
+                            val = GetData.Z;
                             break;
                         case 4:
-                            val = Convert.ToDouble(GetData.A);
+                            val = GetData.A;
                             break;
                         default:
                             continue;

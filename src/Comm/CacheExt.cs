@@ -105,7 +105,6 @@ namespace ZenviTo.Comm
         /// <param name="cacheEntryRemovedArguments">Provide a reason (enum value) as to why an item was removed from cache.</param>
         public static void OnExpire(CacheEntryRemovedArguments cacheEntryRemovedArguments)
         {
-            var updatedItem = cacheEntryRemovedArguments.CacheItem.Value;
             Console.WriteLine("Key [" + cacheEntryRemovedArguments.CacheItem.Key + "] Expired. Reason: " + cacheEntryRemovedArguments.RemovedReason + " " + DateTime.Now.ToString("HH:mm:ss"));
         }
     }

@@ -118,8 +118,6 @@ namespace ZenviTo.Controllers
                             Act.strFilePath = outputPath;
                             break;
                         case "SetEID":
-                            var contentDispositionHeaderValue = content.Headers.ContentDisposition;
-                            var parameters = contentDispositionHeaderValue.Parameters;
                             string value = string.Empty;
                             using (var s = content.ReadAsStreamAsync().Result)
                             {

@@ -147,7 +147,6 @@ namespace ZenviTo.Controllers
                 Act.strFrom = "PC->CNC";
                 Act.strAction = "PostNcUpload";
 
-                UploadResponse uploadResponse = new UploadResponse();
                 foreach (var item in provider.Contents)
                 {
                     switch (item.Headers.ContentDisposition.Name.Trim('\"'))
@@ -167,7 +166,6 @@ namespace ZenviTo.Controllers
                             Act.strFilePath = outputPath;
                             break;
                         case "SetEID":
-                            var headerValuesEID = item.Headers.ContentDisposition.Parameters;
                             string valueEID = string.Empty;
                             using (Stream s = item.ReadAsStreamAsync().Result)
                             {
@@ -180,8 +178,6 @@ namespace ZenviTo.Controllers
                             }
                             break;
                         case "IDestType":
-                            var headerValuesIt = item.Headers.ContentDisposition.Parameters;
-                            string valueIt = string.Empty;
                             using (Stream s = item.ReadAsStreamAsync().Result)
                             {
                                 using (StreamReader sr = new StreamReader(s))

@@ -10,8 +10,7 @@ namespace ZenviTo.Converts
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            bool flag = value.ToBoolean();
-            if (flag)
+            if (value.ToBoolean())
             {
                 return "Visible";
             }
@@ -33,8 +32,7 @@ namespace ZenviTo.Converts
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            bool flag = value.ToBoolean();
-            if (flag)
+            if (value.ToBoolean())
             {
                 return "Collapsed";
             }
@@ -56,8 +54,7 @@ namespace ZenviTo.Converts
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            bool flag = value.ToBoolean();
-            if (flag)
+            if (value.ToBoolean())
             {
                 return "Connection";
             }

@@ -211,8 +211,7 @@ namespace ZenviTo.Models
         {
             get
             {
-                var v = RunDt[this.Run];
-                return v;
+                return RunDt[this.Run];
             }
         }
 

@@ -38,20 +38,14 @@ namespace ZenviTo.Pages
         {
             get
             {
-                bool dBADD = false;
-                if (_dbop == DBop.Add)
-                    dBADD = true;
-                return dBADD;
+                return _dbop == DBop.Add;
             }
         }
         public bool DBUPDATE
         {
             get
             {
-                bool dBADD = false;
-                if (_dbop == DBop.Update)
-                    dBADD = true;
-                return dBADD;
+                return _dbop == DBop.Update;
             }
         }
 
