@@ -1167,7 +1167,7 @@ namespace ZenviTo.CNCs
                             // The local file is read before the controller file is opened, so a
                             // missing local file throws before anything is left open.
                             byte[] readfile = File.ReadAllBytes(fileNC.FullName);
-                            RetrunCode = oEZNcAutCom.File_OpenFile4(strpath, 3);
+                            RetrunCode = oEZNcAutCom.File_OpenFile4(strpath, (int)FILE.OVERWRITE);
                             GetObject.DateTime = DateTime.Now;
                             RetrunCode = oEZNcAutCom.File_WriteFile(readfile);
                             GetObject.strMapCode = MapCode.RetrunCode[RetrunCode.ToString("X4")];
@@ -1191,7 +1191,7 @@ namespace ZenviTo.CNCs
                             GetObject.DateTime = DateTime.Now;
                             string strpath02 = CNC.DriverName + @"\IC1\" + fileNC02.Name;
                             byte[] readfile02 = File.ReadAllBytes(fileNC02.FullName);
-                            RetrunCode = oEZNcAutCom.File_OpenFile4(strpath02, 3);
+                            RetrunCode = oEZNcAutCom.File_OpenFile4(strpath02, (int)FILE.OVERWRITE);
                             GetObject.DateTime = DateTime.Now;
                             RetrunCode = oEZNcAutCom.File_WriteFile(readfile02);
                             GetObject.strMapCode = MapCode.RetrunCode[RetrunCode.ToString("X4")];
@@ -1214,7 +1214,7 @@ namespace ZenviTo.CNCs
                             GetObject.FileName = fileNC03.Name;
                             string strpath03 = CNC.DriverName + @"\FUSB\" + fileNC03.Name;
                             byte[] readfile03 = File.ReadAllBytes(fileNC03.FullName);
-                            RetrunCode = oEZNcAutCom.File_OpenFile4(strpath03, 3);
+                            RetrunCode = oEZNcAutCom.File_OpenFile4(strpath03, (int)FILE.OVERWRITE);
                             GetObject.DateTime = DateTime.Now;
                             RetrunCode = oEZNcAutCom.File_WriteFile(readfile03);
                             GetObject.strMapCode = MapCode.RetrunCode[RetrunCode.ToString("X4")];
@@ -1324,7 +1324,7 @@ namespace ZenviTo.CNCs
                     FileInfo file = new FileInfo(localPath + strFileName);
                     string strpath = CNC.DriverName + @"\DAT\" + file.Name.Replace(splitName[0] + "_", "");
                     byte[] readfile = File.ReadAllBytes(file.FullName);
-                    RetrunCode = oEZNcAutCom.File_OpenFile4(strpath, 3);
+                    RetrunCode = oEZNcAutCom.File_OpenFile4(strpath, (int)FILE.OVERWRITE);
                     RetrunCode = oEZNcAutCom.File_WriteFile(readfile);
                     RetrunCode = oEZNcAutCom.File_CloseFile3();
                     Log.Info("Run CncTOOLFileUpload Result " + RetrunCode.ToString("X4"));
@@ -1648,7 +1648,7 @@ namespace ZenviTo.CNCs
             {
                 strpath = CNC.DriverName + strDistPathFulllName;
                 byte[] readfile = File.ReadAllBytes(localPath);
-                RetrunCode = oEZNcAutCom.File_OpenFile4(strpath, 3);
+                RetrunCode = oEZNcAutCom.File_OpenFile4(strpath, (int)FILE.OVERWRITE);
                 RetrunCode = oEZNcAutCom.File_WriteFile(readfile);
                 RetrunCode = oEZNcAutCom.File_CloseFile3();
                 Log.Info("Run CncBackReStory " + localPath + " Result " + RetrunCode.ToString("X4"));
