@@ -442,15 +442,15 @@ namespace ZenviTo.ViewModels
                                         DirectoryInfo dirInfo = new DirectoryInfo(path3);
                                         foreach (FileInfo file in dirInfo.GetFiles())
                                         {
-                                            ZenviTo.Models.NcHistory strr = new ZenviTo.Models.NcHistory();
-                                            strr.EID = item.EID;
-                                            strr.IDestType = 0;
-                                            strr.FileName = file.Name;
-                                            strr.strDelFilePath = file.FullName;
-                                            strr.DateTime = System.DateTime.Now;
-                                            strr.Action = 1;
-                                            strr.bolDelFile = true;
-                                            item.CncFileUpload(file.FullName, 0, strr);
+                                            ZenviTo.Models.NcHistory nch = new ZenviTo.Models.NcHistory();
+                                            nch.EID = item.EID;
+                                            nch.IDestType = 0;
+                                            nch.FileName = file.Name;
+                                            nch.strDelFilePath = file.FullName;
+                                            nch.DateTime = System.DateTime.Now;
+                                            nch.Action = 1;
+                                            nch.bolDelFile = true;
+                                            item.CncFileUpload(file.FullName, 0, nch);
                                             item.BoolAutoNCUpload = true;
                                         }
                                     }
@@ -526,26 +526,26 @@ namespace ZenviTo.ViewModels
                                 {
                                     foreach(var k in item.BackToolFileList)
                                     {
-                                        ZenviTo.Models.ToolHistroy strr = new ZenviTo.Models.ToolHistroy();
-                                        strr.EID = item.EID;
-                                        strr.FileName = k.FileName;
-                                        strr.strPath = k.FilePath;
-                                        strr.DateTime = System.DateTime.Now;
-                                        strr.Action = 2;
-                                        strr.strMapCode = k.strMapCode;
+                                        ZenviTo.Models.ToolHistroy toolHis = new ZenviTo.Models.ToolHistroy();
+                                        toolHis.EID = item.EID;
+                                        toolHis.FileName = k.FileName;
+                                        toolHis.strPath = k.FilePath;
+                                        toolHis.DateTime = System.DateTime.Now;
+                                        toolHis.Action = 2;
+                                        toolHis.strMapCode = k.strMapCode;
                                         if (k.BoolSuccess)
                                         {
-                                            strr.strResult = $"{k.MachineName} {k.FileName}  {strr.DateTime.ToString("yyyy/MM/dd HH:mm:ss")}  下載成功";
-                                            this.AddEvent(ZenviTo.Models.EventLevel.info, $"機台ID {item.EID}  ToolBack 執行結果 {strr.strResult} {k.strMapCode}", false);
+                                            toolHis.strResult = $"{k.MachineName} {k.FileName}  {toolHis.DateTime.ToString("yyyy/MM/dd HH:mm:ss")}  下載成功";
+                                            this.AddEvent(ZenviTo.Models.EventLevel.info, $"機台ID {item.EID}  ToolBack 執行結果 {toolHis.strResult} {k.strMapCode}", false);
 
                                         }
                                         else
                                         {
-                                            strr.strResult = $"{k.MachineName} {k.FileName}  {strr.DateTime.ToString("yyyy/MM/dd HH:mm:ss")}  下載失敗";
-                                            this.AddEvent(ZenviTo.Models.EventLevel.alert, $"機台ID {item.EID}  ToolBack 執行結果 {strr.strResult} {k.strMapCode}", false);
+                                            toolHis.strResult = $"{k.MachineName} {k.FileName}  {toolHis.DateTime.ToString("yyyy/MM/dd HH:mm:ss")}  下載失敗";
+                                            this.AddEvent(ZenviTo.Models.EventLevel.alert, $"機台ID {item.EID}  ToolBack 執行結果 {toolHis.strResult} {k.strMapCode}", false);
 
                                         }
-                                        _DBL.InsertObject<ZenviTo.Models.ToolHistroy>(strr);
+                                        _DBL.InsertObject<ZenviTo.Models.ToolHistroy>(toolHis);
 
                                     }
                                     item.BackToolFileList.Clear();
@@ -719,10 +719,10 @@ namespace ZenviTo.ViewModels
                                                     //201/6/07  add 相同檔cp 到 machine
                                                     try
                                                     {
-                                                        string desktopPath2 = Path.Combine(path, o.CNC.MachName.ToString()) + "\\" + getM.strFileName;
-                                                        logger.Info(getM.strFrom + $" PostNcUpload  dest   " + desktopPath2 + "  ");
+                                                        string machineFilePath = Path.Combine(path, o.CNC.MachName.ToString()) + "\\" + getM.strFileName;
+                                                        logger.Info(getM.strFrom + $" PostNcUpload  dest   " + machineFilePath + "  ");
 
-                                                        System.IO.File.Copy(getM.strFilePath, desktopPath2, true);
+                                                        System.IO.File.Copy(getM.strFilePath, machineFilePath, true);
                                                     }
                                                     catch (Exception)
                                                     {
@@ -825,7 +825,7 @@ namespace ZenviTo.ViewModels
                                             {
                                                 System.IO.Directory.CreateDirectory(path2);
                                             }
-                                            ActionResult strr = new ActionResult();
+                                            ActionResult actResult = new ActionResult();
                                             if (getM.strFileName == "*")
                                             {
                                                 if (item.CNC.FileList == null || item.CNC.FileList.Count() == 0)
@@ -850,8 +850,8 @@ namespace ZenviTo.ViewModels
                                                     {
                                                         foreach (var file in cklist)
                                                         {
-                                                            logger.Info(getM.strFrom + $" GetNcDownload  strPath   " + strr.strPath + $"   FileName   " + getM.strFileName);
-                                                            _ar.Add(strr);
+                                                            logger.Info(getM.strFrom + $" GetNcDownload  strPath   " + actResult.strPath + $"   FileName   " + getM.strFileName);
+                                                            _ar.Add(actResult);
 
                                                             NcHistory nch = new NcHistory();
 
@@ -882,12 +882,12 @@ namespace ZenviTo.ViewModels
                                             }
                                             else
                                             {
-                                                strr.EID = item.EID;
-                                                strr.strFileName = getM.strFileName;
-                                                strr.strPath = path2 + getM.strFileName;
-                                                logger.Info(getM.strFrom + $" GetNcDownload  strPath   " + strr.strPath + $"  ");
-                                                strr.IDestType = getM.IDestType;
-                                                _ar.Add(strr);
+                                                actResult.EID = item.EID;
+                                                actResult.strFileName = getM.strFileName;
+                                                actResult.strPath = path2 + getM.strFileName;
+                                                logger.Info(getM.strFrom + $" GetNcDownload  strPath   " + actResult.strPath + $"  ");
+                                                actResult.IDestType = getM.IDestType;
+                                                _ar.Add(actResult);
 
                                                 NcHistory nch = new NcHistory();
 
@@ -961,12 +961,12 @@ namespace ZenviTo.ViewModels
                                         {
 
                                             item.CncTOOLFileUpload(getM.strFilePath, getM.strFileName);
-                                            ZenviTo.Models.ToolHistroy strr = new ZenviTo.Models.ToolHistroy();
-                                            strr.EID = item.EID;
-                                            strr.FileName = getM.strFileName;
-                                            strr.DateTime = System.DateTime.Now;
-                                            strr.Action = 2;
-                                            _DBL.InsertObject<ZenviTo.Models.ToolHistroy>(strr);
+                                            ZenviTo.Models.ToolHistroy toolHis = new ZenviTo.Models.ToolHistroy();
+                                            toolHis.EID = item.EID;
+                                            toolHis.FileName = getM.strFileName;
+                                            toolHis.DateTime = System.DateTime.Now;
+                                            toolHis.Action = 2;
+                                            _DBL.InsertObject<ZenviTo.Models.ToolHistroy>(toolHis);
 
                                         }
                                     }
@@ -1014,16 +1014,16 @@ namespace ZenviTo.ViewModels
                                         {
                                             // 存入部分
 
-                                            string desktopPath = Path.Combine(path, item.EID.ToString()) + "\\" + "ReStoreTemp\\";
-                                            System.IO.Directory.CreateDirectory(desktopPath);
-                                            String[] files = System.IO.Directory.GetFiles(desktopPath);
+                                            string restorePath = Path.Combine(path, item.EID.ToString()) + "\\" + "ReStoreTemp\\";
+                                            System.IO.Directory.CreateDirectory(restorePath);
+                                            String[] files = System.IO.Directory.GetFiles(restorePath);
                                             foreach (string file in files)
                                             {
 
                                                 File.Delete(file);
                                             }
 
-                                            string desktopFullPath = System.IO.Path.GetFullPath(desktopPath);
+                                            string restoreFullPath = System.IO.Path.GetFullPath(restorePath);
                                             using (ZipArchive archive = ZipFile.OpenRead(getM.strFilePath))
                                             {
                                                 foreach (ZipArchiveEntry entry in archive.Entries)
@@ -1032,8 +1032,8 @@ namespace ZenviTo.ViewModels
                                                     {
                                                         if (entry.Name == "")
                                                         {
-                                                            string _dir = System.IO.Path.Combine(desktopPath, entry.FullName);
-                                                            if (!System.IO.Path.GetFullPath(_dir).StartsWith(desktopFullPath, StringComparison.OrdinalIgnoreCase))
+                                                            string _dir = System.IO.Path.Combine(restorePath, entry.FullName);
+                                                            if (!System.IO.Path.GetFullPath(_dir).StartsWith(restoreFullPath, StringComparison.OrdinalIgnoreCase))
                                                             {
                                                                 continue;
                                                             }
@@ -1044,8 +1044,8 @@ namespace ZenviTo.ViewModels
                                                         }
                                                         else
                                                         {
-                                                            string _file = System.IO.Path.Combine(desktopPath, entry.FullName);
-                                                            if (!System.IO.Path.GetFullPath(_file).StartsWith(desktopFullPath, StringComparison.OrdinalIgnoreCase))
+                                                            string _file = System.IO.Path.Combine(restorePath, entry.FullName);
+                                                            if (!System.IO.Path.GetFullPath(_file).StartsWith(restoreFullPath, StringComparison.OrdinalIgnoreCase))
                                                             {
                                                                 continue;
                                                             }
@@ -1055,12 +1055,12 @@ namespace ZenviTo.ViewModels
 
                                                             entry.ExtractToFile(_file, true);
 
-                                                            ZenviTo.Models.BackHistroy strr = new ZenviTo.Models.BackHistroy();
-                                                            strr.EID = item.EID;
-                                                            strr.FileName = _file;
-                                                            strr.DateTime = System.DateTime.Now;
-                                                            strr.Action = 2;
-                                                            _DBL.InsertObject<ZenviTo.Models.BackHistroy>(strr);
+                                                            ZenviTo.Models.BackHistroy backHis = new ZenviTo.Models.BackHistroy();
+                                                            backHis.EID = item.EID;
+                                                            backHis.FileName = _file;
+                                                            backHis.DateTime = System.DateTime.Now;
+                                                            backHis.Action = 2;
+                                                            _DBL.InsertObject<ZenviTo.Models.BackHistroy>(backHis);
                                                         }
                                                     }
                                                     catch (Exception e)
@@ -1071,7 +1071,7 @@ namespace ZenviTo.ViewModels
                                             }
 
                                             item.BolBackOk = false;
-                                            item.CncBackReStory(desktopPath);
+                                            item.CncBackReStory(restorePath);
 
                                         }
                                     }
